@@ -9,7 +9,6 @@ using Nop.Data;
 using Nop.Data.Configuration;
 using TelroTor.Nop.Core;
 using TelroTor.Nop.Core.Controllers;
-using TelroTor.Nop.Core.Renderer;
 using TelroTor.Nop.Core.Services;
 
 namespace TelroTor.Nop
@@ -52,7 +51,6 @@ namespace TelroTor.Nop
                 , "LowStockActivity", "ManageInventoryMethod", "RecurringCyclePeriod", "RentalPricePeriod"
                 );
 
-            services.AddScoped<IViewRenderingService, ViewRenderingService>();
 
         }
 

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Mvc.Routing;
 using Microsoft.AspNetCore.Routing;
 using Nop.Web.Framework.Mvc.Routing;
 using TelroTor.Nop.Core;
-using TelroTor.Nop.Core.Plugins;
 
 namespace TelroTor.Nop
 {

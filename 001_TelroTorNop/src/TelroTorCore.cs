@@ -10,8 +10,6 @@ using Nop.Services.Plugins;
 using Nop.Web.Framework.Menu;
 using TelroTor.Nop.Core;
 using TelroTor.Nop.Core.Controllers;
-using TelroTor.Nop.Core.Infrastructure;
-using TelroTor.Nop.Core.Renderer;
 using TelroTor.Nop.Core.Services;
 using System.Threading.Tasks;
 using DotEntity;

@@ -15,11 +15,8 @@ using Nop.Services.Configuration;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
 using Nop.Services.Plugins;
-using Nop.Services.Security;
-using Nop.Web.Framework.Infrastructure;
 using TelroTor.Nop.Core;
 using TelroTor.Nop.Core.Domain;
-using TelroTor.Nop.Core.Models.ModuleListModel;
 using TelroTor.Nop.Core.Services;
 using TelroTor.Nop.Core.Constants;
 

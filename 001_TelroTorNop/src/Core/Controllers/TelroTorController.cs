@@ -6,7 +6,6 @@ using Nop.Web.Framework.Mvc.Filters;
 using TelroTor.Nop.Core.Helpers;
 using TelroTor.Nop.Core.Models;
 using TelroTor.Nop.Core.Services;
-using TelroTor.Nop.Core.Setup;
 using System.Linq;
 using static TelroTor.Nop.Core.ModuleMetaLoader;
 

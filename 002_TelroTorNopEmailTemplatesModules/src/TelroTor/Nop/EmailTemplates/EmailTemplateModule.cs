@@ -1,6 +1,5 @@
 using DotEntity.Versioning;
 using TelroTor.Nop.Core;
-using TelroTor.Nop.Core.Infrastructure;
 using TelroTor.Nop.EmailTemplates.Modules.EmailTemplates.Versions;
 
 namespace TelroTor.Nop.EmailTemplates;

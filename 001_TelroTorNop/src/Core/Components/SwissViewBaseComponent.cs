@@ -1,0 +1,26 @@
+using Microsoft.AspNetCore.Mvc;
+using TelroTor.Nop.Core.Helpers;
+
+namespace TelroTor.Nop.Core.Components
+{
+    /// <summary>
+    /// Base for the core's view components, whose views are embedded in the core assembly.
+    /// </summary>
+    public abstract class SwissViewBaseComponent : ViewComponent
+    {
+        public IViewComponentResult Invoke(string widgetZone, object additionalData)
+        {
+            return this.EmptyResult();
+        }
+
+        public IViewComponentResult EmptyResult()
+        {
+            return this.Content(string.Empty);
+        }
+
+        public IViewComponentResult EmbeddedCoreView(string viewName, object model)
+        {
+            return this.View(CoreHelper.GetEmbeddedViewName(viewName, true), model);
+        }
+    }
+}
