@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -155,15 +156,20 @@ namespace Nop.Core.Events
     }
 
     /// <summary>
-    /// Hands the event to every registered consumer of its type.
+    /// Hands the event to every registered consumer of its type, but for those of plugins that are not
+    /// installed.
     /// </summary>
     public class EventPublisher : IEventPublisher
     {
         public async Task PublishAsync<TEvent>(TEvent @event)
         {
+            var plugins = await Infrastructure.EngineContext.Current.Resolve<Services.Plugins.IPluginService>().GetPluginDescriptorsAsync<Services.Plugins.IPlugin>(Services.Plugins.LoadPluginsMode.All);
             foreach (var consumer in Infrastructure.EngineContext.Current.ResolveAll<Services.Events.IConsumer<TEvent>>())
             {
-                await consumer.HandleEventAsync(@event);
+                if (!plugins.Any(x => x.ReferencedAssembly == consumer.GetType().Assembly && !x.Installed))
+                {
+                    await consumer.HandleEventAsync(@event);
+                }
             }
         }
     }

@@ -8,17 +8,20 @@ namespace TelroTor.Nop.Core.Components
     /// </summary>
     public abstract class SwissViewBaseComponent : ViewComponent
     {
-        public IViewComponentResult Invoke(string widgetZone, object additionalData)
+        /// <summary>
+        /// Not public: MVC takes a view component's one public Invoke, which each component declares.
+        /// </summary>
+        protected IViewComponentResult Invoke(string widgetZone, object additionalData)
         {
             return this.EmptyResult();
         }
 
-        public IViewComponentResult EmptyResult()
+        protected IViewComponentResult EmptyResult()
         {
             return this.Content(string.Empty);
         }
 
-        public IViewComponentResult EmbeddedCoreView(string viewName, object model)
+        protected IViewComponentResult EmbeddedCoreView(string viewName, object model)
         {
             return this.View(CoreHelper.GetEmbeddedViewName(viewName, true), model);
         }
