@@ -65,11 +65,18 @@ namespace TelroTor.Tests
         [Fact]
         public async Task EmailTemplates_InstallSeedsOneDefaultLayoutPerStoreForAllItsTemplates()
         {
+            var settings = this._host.Get<ISettingService>();
+            const string versions = "SELECT COUNT(*) FROM __DotEntityVersions WHERE ContextKey = @value";
+
             await this.InstallFromAdmin("TelroTor.Nop.EmailTemplates", false);
             Assert.False(this._host.TableExists("RoastedEmailTemplate"));
+            Assert.Equal(0, this._host.Count(versions, "TelroTor.Nop.EmailTemplates"));
+            Assert.Null(await settings.GetSettingAsync("TelroTor.Nop.EmailTemplates.Release"));
             Assert.Equal("TelroTor.Nop.RoastedEmailTemplates.Fields.TemplateName", await this._host.Get<ILocalizationService>().GetResourceAsync("TelroTor.Nop.RoastedEmailTemplates.Fields.TemplateName"));
 
             await this.InstallFromAdmin("TelroTor.Nop.EmailTemplates", true);
+            Assert.Equal(1, this._host.Count(versions, "TelroTor.Nop.EmailTemplates"));
+            Assert.Equal(1, await settings.GetSettingByKeyAsync<int>("TelroTor.Nop.EmailTemplates.Release"));
             var layouts = EntitySet<RoastedEmailTemplate>.Select().ToList();
             foreach (var store in await this._host.Get<IStoreService>().GetAllStoresAsync())
             {
