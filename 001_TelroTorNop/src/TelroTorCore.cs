@@ -19,6 +19,7 @@ using TelroTor.Nop.Core.Helpers;
 using TelroTor.Nop.Core.Versions;
 using System.Linq;
 using Nop.Services.Localization;
+using Nop.Services.Security;
 using Nop.Web.Framework;
 using System.Collections.Generic;
 using Microsoft.Extensions.DependencyInjection;
@@ -37,6 +38,7 @@ namespace TelroTor.Nop
 
         private readonly IStoreContext _storeContext;
         private readonly IHttpContextAccessor _httpContextAccessor;
+        private readonly IPermissionService _permissionService;
 
 
 
@@ -45,11 +47,12 @@ namespace TelroTor.Nop
        
         public TelroTorCore(IStoreContext storeContext, ISettingService settingService,
             ILocalizationReaderService localizationReaderService,IHttpContextAccessor httpContextAccessor,
-             INopFileProvider nopFileProvider, ILocalizationService localizationService) :
+             INopFileProvider nopFileProvider, ILocalizationService localizationService, IPermissionService permissionService) :
             base(settingService, localizationReaderService, nopFileProvider, localizationService,storeContext)
         {
             _storeContext = storeContext;
             _httpContextAccessor = httpContextAccessor;
+            _permissionService = permissionService;
 
         }
 
@@ -76,9 +79,10 @@ namespace TelroTor.Nop
         public Task<IList<string>> GetWidgetZonesAsync()
         {
 
-            // Any request carrying this query key reinstalls the locale resources during
-            // widget-zone lookup, whatever the key's value.
-            if (_httpContextAccessor.HttpContext.Request.Query.ContainsKey("__reload_locale_resources__"))
+            // A request of someone who may manage plugins, carrying this query key, reinstalls the
+            // locale resources during widget-zone lookup, whatever the key's value.
+            if (_httpContextAccessor.HttpContext.Request.Query.ContainsKey("__reload_locale_resources__") &&
+                _permissionService.AuthorizeAsync(StandardPermissionProvider.ManagePlugins).Result)
             {
                 InstallLocaleResources();
             }

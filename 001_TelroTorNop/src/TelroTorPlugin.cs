@@ -95,7 +95,7 @@ namespace TelroTor.Nop
 
             // A missing setting reads as -1, so a fresh store always reports that an upgrade is
             // needed.
-            var release = this._settingService.GetSettingByKeyAsync(VersionKey, -1).Result;
+            var release = this._settingService.GetSettingByKeyAsync<decimal>(VersionKey, -1).Result;
 
 
             return release < ReleaseNumber;
@@ -134,12 +134,11 @@ namespace TelroTor.Nop
         {
 
 
-            // Runs the upgrade, then the base install, then the module's own install; the base
-            // install task is not awaited.
+            // Runs the upgrade, then the base install, then the module's own install.
             UpdateDatabaseToLatestVersion();
 
 
-            base.InstallAsync();
+            base.InstallAsync().Wait();
 
             var meta = this.GetModuleMeta();
 
@@ -166,7 +165,7 @@ namespace TelroTor.Nop
 
 
 
-            base.UninstallAsync();
+            base.UninstallAsync().Wait();
 
             var meta = this.GetModuleMeta();
 
@@ -226,9 +225,9 @@ namespace TelroTor.Nop
 
             var languageResources = this._localizationReaderService.GetLocalizedResources(this._nopFileProvider.MapPath(CoreConstants.GetLocalizationFile(pluginDirectoryName)));
 
-            // Read as an int although ReleaseNumber is decimal; a fractional release such as 1.5
-            // is not stored or compared exactly.
-            var release = this._settingService.GetSettingByKeyAsync<int>(versionKey, -1).Result;
+            // Read as a decimal, as ReleaseNumber is, so a fractional release such as 1.5 is
+            // compared exactly.
+            var release = this._settingService.GetSettingByKeyAsync<decimal>(versionKey, -1).Result;
 
             if (!forceUpdate)
             {
@@ -247,16 +246,15 @@ namespace TelroTor.Nop
 
             foreach (var resourceString in languageResources)
             {
-                // The returned tasks are not awaited, so the writes can finish after this method
-                // returns.
-                this._localizationService.AddOrUpdateLocaleResourceAsync(resourceString.Key, resourceString.Value);
+                // Each write finishes before the next one starts.
+                this._localizationService.AddOrUpdateLocaleResourceAsync(resourceString.Key, resourceString.Value).Wait();
             }
 
 
         
 
-            // The release is recorded even if some resource writes have not yet completed.
-            this._settingService.SetSettingAsync(versionKey, releaseNumber);
+            // The release is recorded once every resource write has completed.
+            this._settingService.SetSettingAsync(versionKey, releaseNumber).Wait();
 
 
         }
@@ -266,7 +264,7 @@ namespace TelroTor.Nop
 
             foreach (var resourceString in this._localizationReaderService.GetLocalizedResources(this._nopFileProvider.MapPath(CoreConstants.GetLocalizationFile(this.PluginOutputDirectoryName))))
             {
-                this._localizationService.DeleteLocaleResourceAsync(resourceString.Key);
+                this._localizationService.DeleteLocaleResourceAsync(resourceString.Key).Wait();
             }
 
             var setting = this._settingService.GetSettingAsync(VersionKey).Result;
@@ -274,7 +272,7 @@ namespace TelroTor.Nop
 
             if (setting != null)
             {
-                this._settingService.DeleteSettingAsync(setting);
+                this._settingService.DeleteSettingAsync(setting).Wait();
             }
         }
 

@@ -69,11 +69,11 @@ public class QueuedEmailInsertedEventConsumer: IConsumer<EntityInsertedEvent<Que
 
             queuedEmail.Body = Helper.Templatify(fallBackRoastedTemplate, queuedEmail.Body, out var htmlCorrected);
 
-            // The entity is saved back only when the layout reports a change. The update call is
-            // not awaited.
+            // The entity is saved back only when the layout reports a change, before the event
+            // handling ends.
             if (htmlCorrected)
             {
-                _queuedEmailService.UpdateQueuedEmailAsync(queuedEmail);
+                _queuedEmailService.UpdateQueuedEmailAsync(queuedEmail).Wait();
             }
         });
         

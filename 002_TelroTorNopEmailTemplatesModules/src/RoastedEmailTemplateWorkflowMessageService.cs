@@ -121,6 +121,8 @@ public class RoastedEmailTemplateWorkflowMessageService: WorkflowMessageService
                 AttachmentFileName = attachmentFileName,
                 AttachedDownloadId = messageTemplate.AttachedDownloadId,
                 CreatedOnUtc = DateTime.UtcNow,
+                // The template's delay before sending, counted from now.
+                DontSendBeforeDateUtc = messageTemplate.DelayBeforeSend.HasValue ? DateTime.UtcNow.AddHours(messageTemplate.DelayPeriod.ToHours(messageTemplate.DelayBeforeSend.Value)) : null,
                 EmailAccountId = emailAccount.Id
             };
 

@@ -94,10 +94,28 @@ namespace Nop.Core.Domain.Messages
 
         public int EmailAccountId { get; set; }
 
+        public int? DelayBeforeSend { get; set; }
+
+        public MessageDelayPeriod DelayPeriod { get; set; }
+
         /// <summary>
         /// 0 for every store.
         /// </summary>
         public int StoreId { get; set; }
+    }
+
+    public enum MessageDelayPeriod
+    {
+        Hours = 0,
+        Days = 1
+    }
+
+    public static class MessageDelayPeriodExtensions
+    {
+        public static int ToHours(this MessageDelayPeriod period, int value)
+        {
+            return period == MessageDelayPeriod.Days ? value * 24 : value;
+        }
     }
 
     public enum QueuedEmailPriority
@@ -140,6 +158,8 @@ namespace Nop.Core.Domain.Messages
 
         public DateTime? SentOnUtc { get; set; }
 
+        public DateTime? DontSendBeforeDateUtc { get; set; }
+
         public int EmailAccountId { get; set; }
     }
 }
@@ -159,6 +179,14 @@ namespace Nop.Core.Domain.Payments
 {
     public class PaymentSettings
     {
+    }
+}
+
+namespace Nop.Core.Domain.Security
+{
+    public class PermissionRecord : BaseEntity
+    {
+        public string SystemName { get; set; }
     }
 }
 

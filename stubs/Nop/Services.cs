@@ -276,6 +276,32 @@ namespace Nop.Services.Localization
     }
 }
 
+namespace Nop.Services.Security
+{
+    using Nop.Core.Domain.Security;
+
+    public interface IPermissionService
+    {
+        Task<bool> AuthorizeAsync(PermissionRecord permission);
+    }
+
+    /// <summary>
+    /// The stand-in has no sign-in: every request is the admin's, who holds every permission.
+    /// </summary>
+    public class PermissionService : IPermissionService
+    {
+        public Task<bool> AuthorizeAsync(PermissionRecord permission)
+        {
+            return Task.FromResult(true);
+        }
+    }
+
+    public static class StandardPermissionProvider
+    {
+        public static readonly PermissionRecord ManagePlugins = new PermissionRecord { SystemName = "ManagePlugins" };
+    }
+}
+
 namespace Nop.Services.Stores
 {
     public interface IStoreService

@@ -31,6 +31,7 @@ using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
 using Nop.Services.Plugins;
+using Nop.Services.Security;
 using Nop.Services.Stores;
 using Nop.Web.Framework.Models;
 using Nop.Web.Framework.Themes;
@@ -227,6 +228,7 @@ namespace Nop.Web.Framework.Infrastructure.Extensions
             services.AddSingleton<ITokenizer, Tokenizer>();
             services.AddSingleton<IDateTimeHelper, DateTimeHelper>();
             services.AddSingleton<IPluginService, PluginService>();
+            services.AddSingleton<IPermissionService, PermissionService>();
             services.AddSingleton<IThemeContext, ThemeContext>();
             services.AddScoped<IStoreContext, StoreContext>();
             services.AddScoped<IWorkContext, WorkContext>();

@@ -103,6 +103,11 @@ namespace TelroTor.Tests
             var page = await (await this._host.PostAsync("/Admin/TelroTor/UpgradeDatabase", ("redirectUrl", "/TelroTorConfiguration"))).Content.ReadAsStringAsync();
             Assert.Contains("The database is up to date", page);
             Assert.False(module.IsDatabaseUpgradeRequired());
+
+            await settings.SetSettingAsync("TelroTor.Nop.EmailTemplates.Release", 0.5m);
+            Assert.True(module.IsDatabaseUpgradeRequired());
+            module.UpdateDatabaseToLatestVersion();
+            Assert.False(module.IsDatabaseUpgradeRequired());
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Nop.Core;
@@ -48,6 +49,8 @@ namespace TelroTor.Tests
             var page = await this._host.Client.GetStringAsync(ConfigureUrl);
             Assert.Contains("id=\"not-licensed\"", page);
             Assert.Contains("<h2>All Templates</h2>", page);
+            var json = new HttpRequestMessage(HttpMethod.Get, ConfigureUrl) { Content = new StringContent("{}", Encoding.UTF8, "application/json") };
+            Assert.Contains("<h2>All Templates</h2>", await (await this._host.Client.SendAsync(json)).Content.ReadAsStringAsync());
 
             Assert.Equal(HttpStatusCode.NotFound, (await this._host.Client.GetAsync("/TelroTorConfiguration/Nope/EmailTemplates/List")).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await this._host.Client.GetAsync("/TelroTorConfiguration/EmailTemplates/EmailTemplates/Nope")).StatusCode);

@@ -68,8 +68,8 @@ namespace TelroTor.Nop.Core.Components
                 // The timestamp advances even when the fetch returned an empty string. That empty
                 // content is then served from settings for the next hour.
                 lastUpdated = now;
-                this._settingService.SetSettingAsync(FeedContentKey, responseString);
-                this._settingService.SetSettingAsync(FeedLastUpdatedKey, lastUpdated);
+                this._settingService.SetSettingAsync(FeedContentKey, responseString).Wait();
+                this._settingService.SetSettingAsync(FeedLastUpdatedKey, lastUpdated).Wait();
             }
             else
             {

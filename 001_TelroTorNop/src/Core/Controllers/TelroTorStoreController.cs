@@ -64,7 +64,7 @@ namespace TelroTor.Nop.Core.Controllers
             {
                 // Saved per customer, under the attribute that GetActiveStoreScopeConfiguration
                 // reads.
-                this._genericAttributeService.SaveAttributeAsync(this._workContext.GetCurrentCustomerAsync().Result, NopCustomerDefaults.AdminAreaStoreScopeConfigurationAttribute, storeId);
+                this._genericAttributeService.SaveAttributeAsync(this._workContext.GetCurrentCustomerAsync().Result, NopCustomerDefaults.AdminAreaStoreScopeConfigurationAttribute, storeId).Wait();
             }
         }
     }

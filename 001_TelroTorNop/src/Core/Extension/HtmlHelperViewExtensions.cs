@@ -82,7 +82,7 @@ namespace TelroTor.Nop.Core.Extension
             // Null parameters become an empty object, which adds no route values.
             routeData.PushState(null, new RouteValueDictionary(parameters ?? new { }), null);
             // for [Fromform] paramaters
-            if (httpContextAccessor.HttpContext.Request.Headers.ContainsKey("Content-Type"))
+            if (httpContextAccessor.HttpContext.Request.HasFormContentType)
             {
                 var parameterForm = await httpContextAccessor.HttpContext.Request.ReadFormAsync();
 
@@ -117,11 +117,12 @@ namespace TelroTor.Nop.Core.Extension
             var action2 = actionSelector.SelectBestCandidate(routeContext, candidates);
 
             var oldHttpContext = httpContextAccessor.HttpContext;
+            var oldBody = oldHttpContext.Response.Body;
 
             try
             {
                 // This is the current HttpContext itself, not a copy, so the body swap below
-                // applies to the live request.
+                // applies to the live request until the finally block puts the original back.
                 var newHttpContext = oldHttpContext;
                 // Drops the IUrlHelper cached on the context so URL helpers in the invoked action
                 // are built for its own action context.
@@ -149,10 +150,12 @@ namespace TelroTor.Nop.Core.Extension
             }
             catch (Exception e)
             {
-                return new HtmlString(e.Message);
+                return new HtmlString(helper.Encode(e.Message));
             }
             finally
             {
+                oldHttpContext.Response.Body = oldBody;
+
                 // Drops the helper cached during the invoked action so the outer view builds one
                 // for its own route data.
                 if (helper.ViewContext.HttpContext.Items.ContainsKey(typeof(IUrlHelper)))

@@ -15,10 +15,9 @@ using global::Nop.Core.Domain.Stores;
 public static class CoreHelper
 {
     /// <summary>
-    /// Shared by both Shuffle methods; System.Random is not thread-safe, so concurrent calls can
-    /// corrupt its state.
+    /// Shared by both Shuffle methods; the shared System.Random is safe for concurrent calls.
     /// </summary>
-    private static readonly Random Random = new Random();
+    private static readonly Random Random = System.Random.Shared;
 
     public static bool IsAjaxRequest(this HttpRequest request, bool pjaxOnly = false)
     {
