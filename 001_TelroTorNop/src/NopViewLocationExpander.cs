@@ -21,12 +21,12 @@ namespace TelroTor.Nop
         public void PopulateValues(ViewLocationExpanderContext context)
         {
             
-            var thmeContext = context.ActionContext.HttpContext.RequestServices.GetService(typeof(IThemeContext)) as IThemeContext;
+            var themeContext = context.ActionContext.HttpContext.RequestServices.GetService(typeof(IThemeContext)) as IThemeContext;
 
 
           // Blocks on the async call with .Result; the theme context must be registered, or the
           // cast yields null and this line throws.
-          context.Values[SwissKnifeViewKey] = thmeContext.GetWorkingThemeNameAsync().Result;
+          context.Values[SwissKnifeViewKey] = themeContext.GetWorkingThemeNameAsync().Result;
            
         }
 

@@ -195,7 +195,7 @@ namespace TelroTor.Nop
                 // Hidden routes stay routable but are left out of the menu.
                 foreach (var route in module.GetModuleRoutes().Where(x=>x.Visible))
                 {
-                    var rAdd = new SiteMapNode()
+                    var routeNode = new SiteMapNode()
                     {
                         Title = route.Title,
                         Visible = route.Visible,
@@ -209,7 +209,7 @@ namespace TelroTor.Nop
 
                  
 
-                    moduleNode.ChildNodes.Add(rAdd);
+                    moduleNode.ChildNodes.Add(routeNode);
 
                    
                 }

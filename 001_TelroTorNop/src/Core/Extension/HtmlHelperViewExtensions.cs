@@ -114,7 +114,7 @@ namespace TelroTor.Nop.Core.Extension
                 RouteData = routeData
             };
             var candidates = actionSelector.SelectCandidates(routeContext);
-            var action2 = actionSelector.SelectBestCandidate(routeContext, candidates);
+            var actionDescriptor = actionSelector.SelectBestCandidate(routeContext, candidates);
 
             var oldHttpContext = httpContextAccessor.HttpContext;
             var oldBody = oldHttpContext.Response.Body;
@@ -136,7 +136,7 @@ namespace TelroTor.Nop.Core.Extension
                 //provide a new memory string in memory to store the value in
                 newHttpContext.Response.Body = new System.IO.MemoryStream();
 
-                var newActionContext = new ActionContext(newHttpContext, routeData, action2);
+                var newActionContext = new ActionContext(newHttpContext, routeData, actionDescriptor);
 
                 var invoker = serviceProvider.GetRequiredService<IActionInvokerFactory>().CreateInvoker(newActionContext);
                 await invoker.InvokeAsync();
