@@ -67,9 +67,7 @@ namespace TelroTor.Nop.Core.Controllers
             // Resolved through EngineContext, so derived controllers need no constructor
             // parameters for it.
             var workContext = EngineContext.Current.Resolve<IWorkContext>();
-            var storeId = EngineContext.Current.Resolve<IGenericAttributeService>().GetAttributeAsync<int>(workContext.GetCurrentCustomerAsync().Result, NopCustomerDefaults.AdminAreaStoreScopeConfigurationAttribute).Result;
-
-            return storeId;
+            return EngineContext.Current.Resolve<IGenericAttributeService>().GetAttributeAsync<int>(workContext.GetCurrentCustomerAsync().Result, NopCustomerDefaults.AdminAreaStoreScopeConfigurationAttribute).Result;
         }
 
         /// <summary>

@@ -52,9 +52,8 @@ namespace TelroTor.Nop.Core.Extension
                 throw new ArgumentNullException(nameof(controller));
             }
 
-            var result = helper.RenderActionAsync(action, controller, area, parameters);
             // Waits for the rendered HTML so the view can call this synchronously.
-            return result.Result;
+            return helper.RenderActionAsync(action, controller, area, parameters).Result;
         }
 
         private static async Task<IHtmlContent> RenderActionAsync(this IHtmlHelper helper, string action, string controller, string area, object parameters = null)
@@ -87,7 +86,7 @@ namespace TelroTor.Nop.Core.Extension
                 var parameterForm = await httpContextAccessor.HttpContext.Request.ReadFormAsync();
 
                 dynamic formData = new ExpandoObject();
-                IDictionary<string, object> dict = ((IDictionary<string, object>)formData);
+                var dict = (IDictionary<string, object>)formData;
                 foreach (var pair in parameterForm)
                 {
 

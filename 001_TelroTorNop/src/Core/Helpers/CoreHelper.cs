@@ -45,16 +45,12 @@ public static class CoreHelper
     /// </summary>
     public static bool IsNumeric(this string str)
     {
-        float output;
-        var isNumeric = float.TryParse(str, out output);
-        return isNumeric;
+        return float.TryParse(str, out _);
     }
 
     public static bool IsInteger(this string str)
     {
-        int output;
-        var isNumeric = int.TryParse(str, out output);
-        return isNumeric;
+        return int.TryParse(str, out _);
     }
 
     /// <summary>
@@ -146,13 +142,11 @@ public static class CoreHelper
     public static string GetEmbeddedViewName(string viewName, bool core = false)
     {
         // Only the first path segment is used, as the module folder.
-        var moduleName = viewName.Split('/');
-        var realViewName = viewName;
+        var segments = viewName.Split('/');
         var corePrefix = core ? "" : "Modules/";
         // Example: "Blog/Admin/List" gives "/Modules/Blog/Views/Blog/Admin/List.cshtml"; with core
         // set it gives "/Blog/Views/Blog/Admin/List.cshtml".
-        var view = $"/{corePrefix + moduleName[0]}/Views/{realViewName}.cshtml";
-        return view;
+        return $"/{corePrefix + segments[0]}/Views/{viewName}.cshtml";
     }
 
     public static string GetEmbeddedViewName(this HtmlHelper htmlHelper, string viewName)
