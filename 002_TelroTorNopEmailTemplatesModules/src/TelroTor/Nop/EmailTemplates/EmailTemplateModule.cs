@@ -13,7 +13,7 @@ public class EmailTemplateModule: TelroTorPlugin
     public const string ModuleName = "EmailTemplates";
     public const string ModuleNameFormatted = "Email Templates";
     
-    public override string ContextKey => $"TelroTor.Nop.EmailTemplates";
+    public override string ContextKey => "TelroTor.Nop.EmailTemplates";
     public override string PluginOutputDirectoryName => ContextKey;
 
     /// <summary>
